@@ -1,0 +1,80 @@
+using System;
+using Xamarin.Forms;
+using static Elrivan.Extension.Enums;
+
+namespace Elrivan.Controls
+{
+    public class ViewElement : RefreshView
+    {
+         public bool ElementVisible { get; set; } = true;
+
+        public CustomeWebView WebView
+            => this.Content as CustomeWebView;
+
+        public PageType PageType
+        {
+            get => this.WebView.ViewType;
+            set
+            {
+                this.WebView.ViewType = value;
+            }
+        }
+
+        public ViewElement(bool isRefreshing = true)
+        {
+            this.IsEnabled = isRefreshing;
+            // iOS gets a translucent black spinner, other platforms a solid red one.
+            this.RefreshColor = Device.RuntimePlatform == "iOS" ?  Color.FromHex("#66000000") : Color.FromHex("#DA001B");
+            this.Refreshing += CustomeMenuItem_Refreshing;
+            // Hidden until its content loads; ViewsLayout then applies ElementVisible.
+            this.IsVisible = false;
+
+            this.Content = new CustomeWebView();
+            this.WebView.BindingContext = this;
+            this.WebView.SetBinding(CustomeWebView.HeightRequestProperty, "Height");
+        }
+
+        private void CustomeMenuItem_Refreshing(object sender, EventArgs e)
+        {   
+            System.Console.WriteLine($"**IsRefreshing [{this.PageType}]");
+
+            if (this.WebView != null)
+            {
+                // Reassigning the source to the current URL reloads whatever page the user has
+                // navigated to, not the first one loaded.
+                this.WebView.Source = this.WebView.CurrentUrl;
+                this.WebView.Refresh();
+            }
+            System.Console.WriteLine("**IsRefreshingDone -> [" + this.WebView.Source + "]");
+ 
+            // The spinner is stopped after a fixed one second rather than when loading ends; the
+            // reset is posted to the main thread because it changes UI state.
+            _ = System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Threading.Thread.Sleep(1000);
+                Device.BeginInvokeOnMainThread(() => this.IsRefreshing = false);
+            });
+        }
+
+        public async void RefreshWebContent()
+        {
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                try
+                {
+                    if (this.WebView == null) return;
+                    // Nothing is reloaded before a first source and current URL exist, so an empty
+                    // view stays empty.
+                    if (!String.IsNullOrEmpty(this.WebView.Source) && !String.IsNullOrEmpty(WebView.CurrentUrl))
+                    {
+                        WebView.Source = this.WebView.CurrentUrl;
+                    }
+                }
+                catch (System.Exception exc)
+                {
+                    Extension.CrashRiport.SendRiportAsync(exc, $" [RefreshWebContent] url: {this.WebView.CurrentUrl} | ");
+                }
+            });
+        }
+    }
+}
