@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using Elrivan.Extension;
-using Elrivan.Items;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using System;
-using BackgroundService;
 using Plugin.FirebasePushNotification;
 using Elrivan.WebAPI;
 using Xamarin.Forms;

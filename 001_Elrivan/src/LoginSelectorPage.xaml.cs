@@ -1,6 +1,6 @@
 using System;
 using Elrivan.Extension;
-using Elrivan.Extension.Enums;
+using static Elrivan.Extension.Enums;
 using Elrivan.WebAPI;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,7 +1,7 @@
 using Plugin.FacebookClient;
 using Plugin.FirebasePushNotification;
 using Elrivan.Extension;
-using Elrivan.Extension.Enums;
+using static Elrivan.Extension.Enums;
 using Elrivan.WebAPI;
 using System;
 using System.IO;
@@ -15,7 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Elrivan
 {
-    [XamlFilePath("Ui\\MainPage.xaml")]
     public partial class MainPage : ContentPage
     {
         private PageCallbackMgr mPageCallbackMgr;

@@ -1,4 +1,3 @@
-using Elrivan.Halado;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

@@ -12,7 +12,9 @@ namespace Elrivan.Extension
                 string retVal = "https://androidapp.partnerfinder.example";
                 if (Device.RuntimePlatform == Device.iOS)
                     retVal = "https://iosapp.partnerfinder.example";
-                return retVal;
+                // ELRIVAN_PREFIX, where it is set, points the app at another site, such as the site
+                // stand-in on this machine.
+                return Environment.GetEnvironmentVariable("ELRIVAN_PREFIX") ?? retVal;
             }
         }
 

@@ -1,0 +1,94 @@
+// Stand-in for the Plugin.GoogleClient package, a sign-in service: it signs in the Google account that
+// the phone stand-in (stubs/Phone) was given, with a token that names it.
+using System;
+using System.Threading.Tasks;
+using Plugin.GoogleClient.Shared;
+
+namespace Plugin.GoogleClient.Shared
+{
+    public enum GoogleActionStatus { Canceled, Unauthorized, Completed, Error }
+
+    public enum GoogleClientErrorType { SignInUnknownError, SignInCanceledError, SignInDefaultError }
+
+    public class GoogleUser
+    {
+        public string Email { get; set; }
+    }
+
+    public class GoogleResponse<T>
+    {
+        public GoogleResponse(T data, GoogleActionStatus status)
+        {
+            Data = data;
+            Status = status;
+        }
+
+        public T Data { get; }
+        public GoogleActionStatus Status { get; }
+    }
+
+    public class GoogleClientResultEventArgs<T> : EventArgs
+    {
+        public GoogleClientResultEventArgs(T data, GoogleActionStatus status)
+        {
+            Data = data;
+            Status = status;
+        }
+
+        public T Data { get; }
+        public GoogleActionStatus Status { get; }
+    }
+
+    public class GoogleClientErrorEventArgs : EventArgs
+    {
+        public GoogleClientErrorType Error { get; set; }
+        public string Message { get; set; }
+    }
+}
+
+namespace Plugin.GoogleClient
+{
+    public interface IGoogleClientManager
+    {
+        string AccessToken { get; }
+        bool IsLoggedIn { get; }
+        event EventHandler<GoogleClientResultEventArgs<GoogleUser>> OnLogin;
+        event EventHandler OnLogout;
+        event EventHandler<GoogleClientErrorEventArgs> OnError;
+        Task<GoogleResponse<GoogleUser>> LoginAsync();
+        void Logout();
+    }
+
+    public class GoogleClientManager : IGoogleClientManager
+    {
+        /// <summary>The Google account signed in on this phone; none: the user cancels the sign-in.</summary>
+        public string Account { get; set; }
+
+        public string AccessToken { get; private set; }
+        public bool IsLoggedIn => AccessToken != null;
+
+        public event EventHandler<GoogleClientResultEventArgs<GoogleUser>> OnLogin;
+        public event EventHandler OnLogout;
+        public event EventHandler<GoogleClientErrorEventArgs> OnError;
+
+        public Task<GoogleResponse<GoogleUser>> LoginAsync()
+        {
+            var user = string.IsNullOrEmpty(Account) ? null : new GoogleUser { Email = Account };
+            var status = user == null ? GoogleActionStatus.Canceled : GoogleActionStatus.Completed;
+            AccessToken = user == null ? null : "google." + Account;
+            OnLogin?.Invoke(this, new GoogleClientResultEventArgs<GoogleUser>(user, status));
+            return Task.FromResult(new GoogleResponse<GoogleUser>(user, status));
+        }
+
+        public void Logout()
+        {
+            AccessToken = null;
+            OnLogout?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    public static class CrossGoogleClient
+    {
+        public static IGoogleClientManager Current { get; } = new GoogleClientManager();
+    }
+}
