@@ -51,6 +51,7 @@ namespace Elrivan
             mPageCallbackMgr.OnLogedin += MPageCallbackMgr_OnLogin;
             mPageCallbackMgr.OnLogout += MPageCallbackMgr_OnLogout;
             mPageCallbackMgr.OnShowDocument += MPageCallbackMgr_OnShowDocument;
+            mPageCallbackMgr.OnRegistrationFinish += MPageCallbackMgr_OnRegistrationFinished;
    
 
             CrossFirebasePushNotification.Current.OnNotificationOpened += OnFirebaseNotificationOpened;
@@ -226,7 +227,7 @@ namespace Elrivan
             // Push links may carry the public site host; it is swapped for PageLinks.Prefix so the
             // page loads from the configured base. An empty string, as passed after reconnecting,
             // is left unchanged.
-            var url = newUrl.Replace("https://www.elrivan.hu", PageLinks.Prefix);
+            var url = newUrl.Replace("https://www.datingsite.example", PageLinks.Prefix);
             await Device.InvokeOnMainThreadAsync(() => MainLayout.SetPageContent(PageType.Home, url));
         }
 

@@ -36,7 +36,8 @@ namespace Elrivan.Phone
 
         public NavigationPage Navigation => (NavigationPage)App.MainPage;
 
-        public Page CurrentPage => Navigation.CurrentPage;
+        /// <summary>The page on top of the navigation stack: the one the phone shows.</summary>
+        public Page CurrentPage => Navigation.Navigation.NavigationStack.Last();
 
         #region Start ------------------------------------------------------------------------------------------
         /// <summary>
@@ -74,6 +75,7 @@ namespace Elrivan.Phone
                 navigation.PopRequested += (sender, e) => e.Task = phone.NextTurn();
                 phone.Navigation.Pushed += (sender, e) => Console.WriteLine($"[phone] pushed {e.Page.GetType().Name}");
                 phone.Navigation.Popped += (sender, e) => Console.WriteLine($"[phone] popped {e.Page.GetType().Name}");
+                Console.WriteLine($"[phone] shows {phone.CurrentPage.GetType().Name}");
                 phone.App.SendStart();
             });
             phone.Settle();
@@ -283,10 +285,20 @@ namespace Elrivan.Phone
             return names;
         }
 
+        /// <summary>The phone switches off: the app's process ends, and nothing of it listens to the phone any more.</summary>
         public void Dispose()
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             mMainThread.Stop();
+            ClearEvents(typeof(Connectivity), null, nameof(Connectivity.ConnectivityChanged));
+            ClearEvents(typeof(FirebasePushNotificationManager), CrossFirebasePushNotification.Current, "OnNotificationOpened", "OnNotificationReceived");
+            ClearEvents(typeof(GoogleClientManager), CrossGoogleClient.Current, "OnLogin", "OnLogout", "OnError");
+        }
+
+        static void ClearEvents(Type type, object target, params string[] names)
+        {
+            foreach (string name in names)
+                type.GetField(name, BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, null);
         }
         #endregion
 

@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading;
 using Elrivan.Controls;
 using Elrivan.WebAPI;
+using Plugin.GoogleClient;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -57,6 +58,21 @@ namespace Elrivan.Tests
         }
 
         public string Prefix { get; }
+
+        /// <summary>The last line the site logged that holds the text.</summary>
+        public string Line(string text)
+        {
+            lock (mLog)
+                return mLog.LastOrDefault(line => line.Contains(text));
+        }
+
+        /// <summary>How many lines the site logged that hold the text, once the site has caught up.</summary>
+        public int Count(string text)
+        {
+            Thread.Sleep(200);
+            lock (mLog)
+                return mLog.Count(line => line.Contains(text));
+        }
 
         /// <summary>Waits a moment for the site to log a line that holds the text.</summary>
         public bool Logged(string text, int milliseconds = 3000)
@@ -131,20 +147,27 @@ namespace Elrivan.Tests
             App.Sleeped = false;
             typeof(TermsMgr).GetField("mTermsPaths", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             MediaPicker.NextPhoto = AppleSignInAuthenticator.Account = null;
+            ((GoogleClientManager)CrossGoogleClient.Current).Account = null;
             mStart = Output.Lines.Length;
             DataDirectory = Directory.CreateTempSubdirectory("elrivan-test").FullName;
             return Phone = Elrivan.Phone.Phone.Start(platform, offline, DataDirectory, referrer);
         }
 
+        protected void Do(params string[] commands)
+        {
+            foreach (string command in commands)
+                Phone.Do(command);
+        }
+
         /// <summary>The page asks for a login, and the user logs in with a seed account.</summary>
         protected void LogIn(string password = "Tavasz2024")
-        {
-            Phone.Do("page RemoteLogin false");
-            Phone.Do("tap Belépés tagoknak");
-            Phone.Do("type mailEntry anna@example.com");
-            Phone.Do("type passwordEntry " + password);
-            Phone.Do("tap Belépek");
-        }
+            => Do("page RemoteLogin false", "tap Belépés tagoknak", "type mailEntry anna@example.com", "type passwordEntry " + password, "tap Belépek");
+
+        /// <summary>The page asks for a login, and the user registers as a woman with the button given.</summary>
+        protected void Register(string button)
+            => Do("page RemoteLogin false", "tap Regisztráció", "tap WomanRB", "tap Tovább", "tap " + button);
+
+        protected int StackCount => Phone.OnMain(() => Phone.Navigation.Navigation.NavigationStack.Count);
 
         protected string Label(string name) => Phone.OnMain(() => Phone.CurrentPage.FindByName<Label>(name).Text);
 

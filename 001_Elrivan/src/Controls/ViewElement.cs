@@ -67,7 +67,12 @@ namespace Elrivan.Controls
                     // view stays empty.
                     if (!String.IsNullOrEmpty(this.WebView.Source) && !String.IsNullOrEmpty(WebView.CurrentUrl))
                     {
-                        WebView.Source = this.WebView.CurrentUrl;
+                        // An unchanged source would not reload the page, so it is reloaded through
+                        // Refresh instead.
+                        if (WebView.Source != WebView.CurrentUrl)
+                            WebView.Source = this.WebView.CurrentUrl;
+                        else
+                            WebView.Refresh();
                     }
                 }
                 catch (System.Exception exc)

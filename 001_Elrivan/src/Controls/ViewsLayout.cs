@@ -136,7 +136,7 @@ namespace Elrivan.Controls
             {
                 // The push link's site address is swapped for the app prefix, so the page opens
                 // inside the view rather than on the public site.
-                string newLink = link.Replace("https://www.datingportal.example", PageLinks.Prefix);
+                string newLink = link.Replace("https://www.datingsite.example", PageLinks.Prefix);
                 // This calls SetPageContent again, but LastExternalPush is cleared below before
                 // that load can finish, so the next pass finds no link and stops.
                 this.SetPageContent(CurrentViewElement.WebView.ViewType, newLink);

@@ -58,6 +58,7 @@ namespace Elrivan.Extension
             FormsWebView.AddGlobalCallback("EnableRefreshView",  (string scroll) => EnableRefreshView(scroll));
             FormsWebView.AddGlobalCallback("PickPhotos",         (string text) => PickPhotos(text));
             FormsWebView.AddGlobalCallback("ShowDocument",       (string text) => ShowDocument(text));
+            FormsWebView.AddGlobalCallback("NavigationExternal", (string text) => NavigationExternal(text));
         }
 
         public void InitCallbacks(Controls.ViewElement view)
