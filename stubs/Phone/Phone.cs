@@ -173,7 +173,7 @@ namespace Elrivan.Phone
         void Tap(string target)
         {
             var names = NamesOf(CurrentPage);
-            bool Is(Element element, string text) => (names.TryGetValue(element, out var name) && name == target) || text == target;
+            bool Is(Element element, string text) => (names.TryGetValue(element, out var name) && name == target) || text?.Trim() == target;
             foreach (var element in VisibleElements(CurrentPage))
             {
                 switch (element)

@@ -169,6 +169,14 @@ namespace Elrivan.Tests
 
         protected int StackCount => Phone.OnMain(() => Phone.Navigation.Navigation.NavigationStack.Count);
 
+        /// <summary>Waits a moment for the phone to print the text.</summary>
+        protected bool Shows(string text)
+        {
+            for (int i = 0; i < 150 && !Printed.Contains(text); i++)
+                Thread.Sleep(20);
+            return Printed.Contains(text);
+        }
+
         protected string Label(string name) => Phone.OnMain(() => Phone.CurrentPage.FindByName<Label>(name).Text);
 
         public void Dispose() => Phone?.Dispose();
