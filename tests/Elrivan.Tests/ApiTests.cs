@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -79,10 +78,7 @@ namespace Elrivan.Tests
         /// <summary>Makes one call against a server that answers every request with the reply given.</summary>
         static T WithReply<T>(int status, string body, Func<Task<T>> call)
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string prefix = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
-            port.Stop();
+            string prefix = SiteFixture.FreePrefix();
             using var server = new HttpListener();
             server.Prefixes.Add(prefix + "/");
             server.Start();

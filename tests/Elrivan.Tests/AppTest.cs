@@ -28,11 +28,7 @@ namespace Elrivan.Tests
 
         public SiteFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Prefix = $"http://127.0.0.1:{port}";
+            Prefix = FreePrefix();
             Environment.SetEnvironmentVariable("ELRIVAN_PREFIX", Prefix);
 
             var testBin = new DirectoryInfo(AppContext.BaseDirectory);
@@ -58,6 +54,16 @@ namespace Elrivan.Tests
         }
 
         public string Prefix { get; }
+
+        /// <summary>An address on a free loopback port.</summary>
+        public static string FreePrefix()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return $"http://127.0.0.1:{port}";
+        }
 
         /// <summary>The last line the site logged that holds the text.</summary>
         public string Line(string text)
