@@ -7,9 +7,6 @@ namespace Plugin.FirebasePushNotification
 {
     public class FirebasePushNotificationDataEventArgs : EventArgs
     {
-        public FirebasePushNotificationDataEventArgs(IDictionary<string, object> data) => Data = data;
-
-        public IDictionary<string, object> Data { get; }
     }
 
     public class FirebasePushNotificationResponseEventArgs : EventArgs

@@ -8,34 +8,20 @@ namespace Plugin.GoogleClient.Shared
 {
     public enum GoogleActionStatus { Canceled, Unauthorized, Completed, Error }
 
-    public enum GoogleClientErrorType { SignInUnknownError, SignInCanceledError, SignInDefaultError }
+    public enum GoogleClientErrorType { SignInDefaultError }
 
     public class GoogleUser
     {
-        public string Email { get; set; }
     }
 
     public class GoogleResponse<T>
     {
-        public GoogleResponse(T data, GoogleActionStatus status)
-        {
-            Data = data;
-            Status = status;
-        }
-
-        public T Data { get; }
-        public GoogleActionStatus Status { get; }
     }
 
     public class GoogleClientResultEventArgs<T> : EventArgs
     {
-        public GoogleClientResultEventArgs(T data, GoogleActionStatus status)
-        {
-            Data = data;
-            Status = status;
-        }
+        public GoogleClientResultEventArgs(GoogleActionStatus status) => Status = status;
 
-        public T Data { get; }
         public GoogleActionStatus Status { get; }
     }
 
@@ -73,11 +59,9 @@ namespace Plugin.GoogleClient
 
         public Task<GoogleResponse<GoogleUser>> LoginAsync()
         {
-            var user = string.IsNullOrEmpty(Account) ? null : new GoogleUser { Email = Account };
-            var status = user == null ? GoogleActionStatus.Canceled : GoogleActionStatus.Completed;
-            AccessToken = user == null ? null : "google." + Account;
-            OnLogin?.Invoke(this, new GoogleClientResultEventArgs<GoogleUser>(user, status));
-            return Task.FromResult(new GoogleResponse<GoogleUser>(user, status));
+            AccessToken = string.IsNullOrEmpty(Account) ? null : "google." + Account;
+            OnLogin?.Invoke(this, new GoogleClientResultEventArgs<GoogleUser>(IsLoggedIn ? GoogleActionStatus.Completed : GoogleActionStatus.Canceled));
+            return Task.FromResult(new GoogleResponse<GoogleUser>());
         }
 
         public void Logout()

@@ -19,8 +19,6 @@ namespace Xam.Plugin.WebView.Abstractions.Delegates
 {
     public class DecisionHandlerDelegate
     {
-        public string Uri { get; set; }
-        public bool Cancel { get; set; }
     }
 }
 
@@ -98,10 +96,7 @@ namespace Xam.Plugin.WebView.Abstractions
             if (string.IsNullOrEmpty(url))
                 return;
             int load = ++mLoadCount;
-            var decision = new DecisionHandlerDelegate { Uri = url };
-            OnNavigationStarted?.Invoke(this, decision);
-            if (decision.Cancel)
-                return;
+            OnNavigationStarted?.Invoke(this, new DecisionHandlerDelegate());
             if (!mIsGoingBack && (mHistory.Count == 0 || mHistory[mHistory.Count - 1] != url))
                 mHistory.Add(url);
             Console.WriteLine($"[web] loading {url}");

@@ -59,16 +59,11 @@ namespace Xamarin.Essentials
 
     public class ConnectivityChangedEventArgs : EventArgs
     {
-        public ConnectivityChangedEventArgs(NetworkAccess access, IEnumerable<ConnectionProfile> profiles)
-        {
-            NetworkAccess = access;
-            ConnectionProfiles = profiles;
-        }
+        public ConnectivityChangedEventArgs(NetworkAccess access) => NetworkAccess = access;
 
         public NetworkAccess NetworkAccess { get; }
-        public IEnumerable<ConnectionProfile> ConnectionProfiles { get; }
 
-        public override string ToString() => $"NetworkAccess: {NetworkAccess}, ConnectionProfiles: [{string.Join(", ", ConnectionProfiles)}]";
+        public override string ToString() => $"NetworkAccess: {NetworkAccess}";
     }
 
     public static class Connectivity
@@ -84,7 +79,7 @@ namespace Xamarin.Essentials
         public static void Switch(bool online)
         {
             NetworkAccess = online ? NetworkAccess.Internet : NetworkAccess.None;
-            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
+            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(NetworkAccess));
         }
     }
 
