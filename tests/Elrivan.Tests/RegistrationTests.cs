@@ -1,6 +1,7 @@
 using System;
 using Elrivan.Controls;
 using Elrivan.WebAPI;
+using Plugin.FirebasePushNotification;
 using Xunit;
 
 namespace Elrivan.Tests
@@ -14,10 +15,12 @@ namespace Elrivan.Tests
         [Fact]
         public void EmailRegistration_SendsTheChoicesLoadsTheRedirectAndClosesThePages()
         {
-            Start();
+            string referrer = "utm_source=" + Guid.NewGuid();
+            Start(referrer: referrer);
             Do("page RemoteLogin false", "tap Regisztráció", "tap ManRB", "tap LookingForManRB", "tap Tovább", "tap Regisztráció emaillel");
 
-            string registered = Site.Line("referrer 'utm_source=teszt'");
+            Assert.True(Site.Logged(referrer));
+            string registered = Site.Line(referrer);
             Assert.Contains("registered: email, sex 2, looking for 2", registered);
             Assert.Equal(1, StackCount);
             Assert.Equal($"{Site.Prefix}/tarskereso/regisztracio/{registered.Split(' ')[2]}", MainUrl);
@@ -32,7 +35,7 @@ namespace Elrivan.Tests
             Do("google " + account);
             Register("googleReg");
 
-            Assert.True(Site.Logged("registered: google, sex 1, looking for 2"));
+            Assert.True(Site.Logged($"registered: google, sex 1, looking for 2, push token {CrossFirebasePushNotification.Current.Token}"));
             Assert.Equal(1, StackCount);
             Assert.StartsWith(Site.Prefix + "/tarskereso/regisztracio/", MainUrl);
         }
@@ -57,7 +60,7 @@ namespace Elrivan.Tests
             Do("apple apple." + Guid.NewGuid());
             Register("appleReg");
 
-            Assert.True(Site.Logged("registered: apple, sex 1, looking for 2"));
+            Assert.True(Site.Logged($"registered: apple, sex 1, looking for 2, push token {CrossFirebasePushNotification.Current.Token}"));
             Assert.Equal(1, StackCount);
             Assert.StartsWith(Site.Prefix + "/tarskereso/regisztracio/", MainUrl);
         }
