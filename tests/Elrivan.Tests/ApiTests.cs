@@ -17,19 +17,19 @@ namespace Elrivan.Tests
         }
 
         [Fact]
-        public void CallsWithNoScreen_ReachTheSiteAndReturnItsAnswer()
+        public async Task CallsWithNoScreen_ReachTheSiteAndReturnItsAnswer()
         {
             Start();
 
-            var init = APIMgr.Instance.SendInit().Result;
+            var init = await APIMgr.Instance.SendInit();
             Assert.True(init.Success);
             Assert.Equal(Site.Prefix + "/tarskereso/kezdolap", init.NewUrl);
 
-            var mail = APIMgr.Instance.SendMailToSupport(new CustomerEmail { email = "anna@example.com", jelentesoka = "hiba", targy = "Belépés", szoveg = "Nem tudok belépni." }).Result;
+            var mail = await APIMgr.Instance.SendMailToSupport(new CustomerEmail { email = "anna@example.com", jelentesoka = "hiba", targy = "Belépés", szoveg = "Nem tudok belépni." });
             Assert.True(mail.Success);
             Assert.True(Site.Logged("support mail from anna@example.com (hiba): Belépés: Nem tudok belépni."));
 
-            var payment = APIMgr.Instance.ApplePaymentComplet(new ApplePaymantParams { receiptData = "bizonylat", productId = "premium_1" }).Result;
+            var payment = await APIMgr.Instance.ApplePaymentComplet(new ApplePaymantParams { receiptData = "bizonylat", productId = "premium_1" });
             Assert.False(payment.Success);
             Assert.Equal("A fizetés nem igazolható, a vásárlás nem jött létre.", payment.ErrorMessage);
         }
