@@ -135,6 +135,7 @@ namespace Elrivan.Phone
                 case "push": CrossFirebasePushNotification.Current.OpenNotification(new Dictionary<string, object> { { "url", rest } }); break;
                 case "net" when rest == "on" || rest == "off": Connectivity.Switch(rest == "on"); break;
                 case "back": Back(); break;
+                case "up": Up(); break;
                 case "refresh": Refresh(); break;
                 case "sleep": App.SendSleep(); break;
                 case "resume": App.SendResume(); break;
@@ -228,6 +229,16 @@ namespace Elrivan.Phone
         {
             if (!App.MainPage.SendBackButtonPressed())
                 Console.WriteLine("[phone] back: the app closes");
+        }
+
+        /// <summary>The navigation bar's back arrow: as the renderer does, it pops the page without asking OnBackButtonPressed.</summary>
+        void Up()
+        {
+            var page = CurrentPage;
+            if (page != Navigation.RootPage && NavigationPage.GetHasNavigationBar(page) && NavigationPage.GetHasBackButton(page))
+                Navigation.PopAsync();
+            else
+                Console.WriteLine($"[phone] {page.GetType().Name} has no back arrow");
         }
 
         /// <summary>Pull to refresh on the current page's refresh view, where it is turned on.</summary>

@@ -51,7 +51,7 @@ namespace Elrivan.Tests
         }
 
         [Fact]
-        public void SupportPage_InjectsTheSystemInfoGoesBackInItsViewAndClosesOnRemoteLogin()
+        public void SupportPage_InjectsTheSystemInfoGoesBackInItsViewAndClosesOnTheBackArrowAndOnRemoteLogin()
         {
             Start();
             Do("page RemoteLogin false", "tap Ügyfélszolgálat");
@@ -65,7 +65,10 @@ namespace Elrivan.Tests
             Do("back");
             Assert.Equal(PageLinks.GetPageLink(Enums.PageType.Help), SupportUrl);
 
-            Do("page RemoteLogin false");
+            Do("up");
+            Assert.Equal(typeof(LoginSelectorPage), CurrentPage);
+
+            Do("tap Ügyfélszolgálat", "page RemoteLogin false");
             Assert.Equal(typeof(LoginSelectorPage), CurrentPage);
         }
 
