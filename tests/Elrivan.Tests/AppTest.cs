@@ -141,7 +141,9 @@ namespace Elrivan.Tests
 
         protected MainPage MainPage => (MainPage)Phone.Navigation.RootPage;
 
-        protected string MainUrl => Phone.OnMain(() => MainPage.FindByName<ViewsLayout>("MainLayout").CurrentViewElement.WebView.Source);
+        protected ViewElement MainElement => Phone.OnMain(() => MainPage.FindByName<ViewsLayout>("MainLayout").CurrentViewElement);
+
+        protected string MainUrl => Phone.OnMain(() => MainElement.WebView.Source);
 
         protected Type CurrentPage => Phone.OnMain(() => Phone.CurrentPage.GetType());
 

@@ -1,5 +1,4 @@
 using System.IO;
-using Elrivan.Controls;
 using Elrivan.Extension;
 using Elrivan.WebAPI;
 using Xam.Plugin.WebView.Abstractions;
@@ -16,8 +15,6 @@ namespace Elrivan.Tests
         }
 
         string SupportUrl => Phone.OnMain(() => Phone.CurrentPage.FindByName<FormsWebView>("supportWebView").Source);
-
-        ViewElement MainElement => Phone.OnMain(() => MainPage.FindByName<ViewsLayout>("MainLayout").CurrentViewElement);
 
         [Fact]
         public void TermsDocuments_OpenHtmlInTheSupportPageAndPdfWithTheLauncher()
