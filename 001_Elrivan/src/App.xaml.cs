@@ -54,7 +54,8 @@ namespace Elrivan
             if (absolutePath.StartsWith("/track"))
             {
                 var query = HttpUtility.ParseQueryString(uri.Query);
-                Uri newUri = new Uri(query.Get("url"));
+                if (!Uri.TryCreate(query.Get("url"), UriKind.Absolute, out Uri newUri))
+                    return;
                 if (newUri.Host.ToLower() == "www.datingsite.example" && uri.Segments != null)
                 {
                     SetLink(newUri);

@@ -147,8 +147,8 @@ namespace Elrivan
             ButtonsVisible(false);
             indicator.IsVisible = indicator.IsRunning = true;
 
-            // These handlers are added on each click and removed at the end of Current_OnLogin, so
-            // one login result is handled once.
+            // These handlers are added on each click and removed at the end of Current_OnLogin, in
+            // Current_OnError or when LoginAsync throws, so one login result is handled once.
             googleClientManager.OnLogout += Current_OnLogout;
             googleClientManager.OnLogin += Current_OnLogin;
             googleClientManager.OnError += Current_OnError;
@@ -174,6 +174,11 @@ namespace Elrivan
                 catch (Exception ex)
                 {
                     Console.WriteLine("[LoginAsync] " + ex?.ToString());
+                    googleClientManager.OnLogout -= Current_OnLogout;
+                    googleClientManager.OnLogin -= Current_OnLogin;
+                    googleClientManager.OnError -= Current_OnError;
+                    ButtonsVisible(true);
+                    indicator.IsVisible = indicator.IsRunning = false;
                 }
             });
 
@@ -186,6 +191,9 @@ namespace Elrivan
 
         void Current_OnError(object sender, GoogleClientErrorEventArgs e)
         {
+            googleClientManager.OnLogout -= Current_OnLogout;
+            googleClientManager.OnLogin -= Current_OnLogin;
+            googleClientManager.OnError -= Current_OnError;
             Device.BeginInvokeOnMainThread(() =>
             {
                 errorMeassageLabel.IsVisible = true;

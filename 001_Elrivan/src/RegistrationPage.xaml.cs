@@ -52,11 +52,10 @@ namespace Elrivan
             {
                 CrashRiport.SendRiportAsync(exc, " [RegButton_Clicked] ");
                 errorMeassageLabel.IsVisible = true;
-                errorMeassageLabel.Text = "Hiba történt";
+                errorMeassageLabel.Text = Registration_Result.ErrorMessage = "Hiba történt";
                 Console.WriteLine(exc.ToString());
             }
-            // This check also runs after an exception, so the label may end up showing the
-            // result's ErrorMessage instead of "Hiba történt".
+            // This check also runs after an exception, whose "Hiba történt" the result then holds.
             if (Registration_Result.Success)
             {
                 IsRegistered = true;
@@ -77,8 +76,8 @@ namespace Elrivan
             errorMeassageLabel.Text = "";
             indicator.IsRunning = indicator.IsVisible = true;
             Registration_Result = new RegisterResult();
-            // The handlers are attached on every click. Only OnLogin is detached again, at the end
-            // of GoogleClientManager_OnLogin.
+            // The handlers are attached on every click and detached at the end of
+            // GoogleClientManager_OnLogin, in GoogleClientManager_OnError or when LoginAsync throws.
             googleClientManager.OnLogout += GoogleClientManager_OnLogout;
             googleClientManager.OnLogin += GoogleClientManager_OnLogin;
             googleClientManager.OnError += GoogleClientManager_OnError;
@@ -101,6 +100,9 @@ namespace Elrivan
                 errorMeassageLabel.Text = ex.Message;
                 Console.WriteLine("[LoginAsync] " + ex?.ToString());
                 indicator.IsRunning = indicator.IsVisible = false;
+                googleClientManager.OnLogout -= GoogleClientManager_OnLogout;
+                googleClientManager.OnLogin -= GoogleClientManager_OnLogin;
+                googleClientManager.OnError -= GoogleClientManager_OnError;
             }
         }
 
@@ -120,7 +122,7 @@ namespace Elrivan
                 catch (Exception exc)
                 {
                     errorMeassageLabel.IsVisible = true;
-                    errorMeassageLabel.Text = "Hiba történt";
+                    errorMeassageLabel.Text = Registration_Result.ErrorMessage = "Hiba történt";
                     CrashRiport.SendRiportAsync(exc, " [GoogleClientManager_OnLogin] ");
                     Console.WriteLine(exc.ToString());
                 }
@@ -141,9 +143,10 @@ namespace Elrivan
                 errorMeassageLabel.IsVisible = true;
                 errorMeassageLabel.Text = e.Status.ToString();
             }
-            // The handler detaches itself so that a later click does not stack a second OnLogin
-            // subscription.
+            // The handlers are detached so that a later click does not stack second subscriptions.
+            googleClientManager.OnLogout -= GoogleClientManager_OnLogout;
             googleClientManager.OnLogin -= GoogleClientManager_OnLogin;
+            googleClientManager.OnError -= GoogleClientManager_OnError;
             indicator.IsRunning = indicator.IsVisible = false;
         }
 
@@ -155,6 +158,9 @@ namespace Elrivan
         private void GoogleClientManager_OnError(object sender, GoogleClientErrorEventArgs e)
         {
             Console.WriteLine("[IGoogleClientManager] -> On Error: " + e.Error.ToString());
+            googleClientManager.OnLogout -= GoogleClientManager_OnLogout;
+            googleClientManager.OnLogin -= GoogleClientManager_OnLogin;
+            googleClientManager.OnError -= GoogleClientManager_OnError;
         }
         /// <summary>
         /// Apple azonosító szerveivel való regisztráció létrehozása
@@ -197,7 +203,7 @@ namespace Elrivan
                 catch (Exception exc)
                 {
                     errorMeassageLabel.IsVisible = true;
-                    errorMeassageLabel.Text = "Hiba történt";
+                    errorMeassageLabel.Text = Registration_Result.ErrorMessage = "Hiba történt";
                     CrashRiport.SendRiportAsync(exc, " [appleReg_Clicked 2] ");
                     Console.WriteLine(exc.ToString());
                 }

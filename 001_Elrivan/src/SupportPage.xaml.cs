@@ -37,7 +37,9 @@ namespace Elrivan
         protected override Boolean OnBackButtonPressed()
         {
             // Back navigates within the web view's history. Returning true stops the system from
-            // popping this page.
+            // popping this page, which it does once no history is left.
+            if (!supportWebView.CanGoBack)
+                return base.OnBackButtonPressed();
             supportWebView.GoBack();
             return true;
         }

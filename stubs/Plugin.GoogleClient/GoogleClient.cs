@@ -1,5 +1,5 @@
 // Stand-in for the Plugin.GoogleClient package, a sign-in service: it signs in the Google account that
-// the phone stand-in (stubs/Phone) was given, with a token that names it.
+// the phone stand-in (stubs/Phone) was given, with a token that names it, or reports the error it was given.
 using System;
 using System.Threading.Tasks;
 using Plugin.GoogleClient.Shared;
@@ -50,6 +50,9 @@ namespace Plugin.GoogleClient
         /// <summary>The Google account signed in on this phone; none: the user cancels the sign-in.</summary>
         public string Account { get; set; }
 
+        /// <summary>An error that the next sign-in reports through OnError instead of signing in.</summary>
+        public string Error { get; set; }
+
         public string AccessToken { get; private set; }
         public bool IsLoggedIn => AccessToken != null;
 
@@ -59,8 +62,15 @@ namespace Plugin.GoogleClient
 
         public Task<GoogleResponse<GoogleUser>> LoginAsync()
         {
-            AccessToken = string.IsNullOrEmpty(Account) ? null : "google." + Account;
-            OnLogin?.Invoke(this, new GoogleClientResultEventArgs<GoogleUser>(IsLoggedIn ? GoogleActionStatus.Completed : GoogleActionStatus.Canceled));
+            string error = Error;
+            Error = null;
+            if (error != null)
+                OnError?.Invoke(this, new GoogleClientErrorEventArgs { Error = GoogleClientErrorType.SignInDefaultError, Message = error });
+            else
+            {
+                AccessToken = string.IsNullOrEmpty(Account) ? null : "google." + Account;
+                OnLogin?.Invoke(this, new GoogleClientResultEventArgs<GoogleUser>(IsLoggedIn ? GoogleActionStatus.Completed : GoogleActionStatus.Canceled));
+            }
             return Task.FromResult(new GoogleResponse<GoogleUser>());
         }
 

@@ -73,6 +73,8 @@ namespace Xam.Plugin.WebView.Abstractions
             return action != null;
         }
 
+        public bool CanGoBack => mHistory.Count > 1;
+
         public void Refresh() => Load(Source);
 
         public void GoBack()

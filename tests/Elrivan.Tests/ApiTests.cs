@@ -57,6 +57,29 @@ namespace Elrivan.Tests
         }
 
         [Fact]
+        public async Task OverlappingCalls_EachReadTheirOwnAnswer()
+        {
+            Start();
+            var registration = await Phone.OnMain(() =>
+            {
+                var request = APIMgr.Instance.RegistrationRequest(new RegistrationGenderAndOrientation { sex = "2", lookingFor = "1" }, Enums.RegisterType.email, string.Empty);
+                _ = APIMgr.Instance.SendInit();
+                return request;
+            });
+
+            Assert.True(registration.Success, registration.ErrorMessage);
+        }
+
+        [Fact]
+        public void TermsWhoseDocumentCannotBeDownloaded_GiveNoPath()
+        {
+            Start();
+            string url = WithReply(200, $"{{\"terms\":\"{Site.Prefix}/nincs.pdf\",\"privacy\":\"{Site.Prefix}/adatvedelem.pdf\"}}", () => TermsMgr.GetTermUrlAsync(Enums.PDFFile.ASZF));
+
+            Assert.Equal("", url);
+        }
+
+        [Fact]
         public void ASuccessWithoutARedirect_CountsAsAFailure()
         {
             Start();

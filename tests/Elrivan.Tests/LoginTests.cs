@@ -1,4 +1,5 @@
 using Elrivan.WebAPI;
+using Plugin.GoogleClient;
 using Xunit;
 
 namespace Elrivan.Tests
@@ -82,13 +83,19 @@ namespace Elrivan.Tests
         }
 
         [Fact]
-        public void GoogleLogin_LogsInWithTheAccountsToken()
+        public void GoogleLogin_LogsInWithTheAccountsTokenOnceAfterAnError()
         {
             Start();
             Do("google anna.google." + System.Guid.NewGuid());
             Register("googleReg");
-            Do("page RemoteLogout", "page RemoteLogin false", "tap Belépés tagoknak", "tap googleLogin");
+            Do("page RemoteLogout", "page RemoteLogin false", "tap Belépés tagoknak");
+            ((GoogleClientManager)CrossGoogleClient.Current).Error = "Network error";
+            Do("tap googleLogin");
+            Assert.Equal("Network error", Label("errorMeassageLabel"));
 
+            int logins = Site.Count("logged in");
+            Do("tap googleLogin");
+            Assert.Equal(logins + 1, Site.Count("logged in"));
             Assert.Equal(1, StackCount);
             Assert.StartsWith(Site.Prefix + "/tarskereso/kezdolap?belepett=", MainUrl);
             Assert.NotEqual("", APIMgr.AutoLoginHash);

@@ -192,6 +192,9 @@ namespace Elrivan.Tests
 
             Do("link https://www.datingsite.example/track?url=https%3A%2F%2Fexample.org%2Fhirlevel");
             Assert.Contains("[browser] opens https://example.org/hirlevel", Printed);
+
+            Do("link https://www.datingsite.example/track");
+            Assert.DoesNotContain("the main thread threw", Printed);
         }
 
         [Fact]

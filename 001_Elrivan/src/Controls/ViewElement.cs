@@ -41,8 +41,8 @@ namespace Elrivan.Controls
             if (this.WebView != null)
             {
                 // Reassigning the source to the current URL reloads whatever page the user has
-                // navigated to, not the first one loaded.
-                this.WebView.Source = this.WebView.CurrentUrl;
+                // navigated to, not the first one loaded; before any navigation, the source stays.
+                this.WebView.Source = this.WebView.CurrentUrl ?? this.WebView.Source;
                 this.WebView.Refresh();
             }
             System.Console.WriteLine("**IsRefreshingDone -> [" + this.WebView.Source + "]");

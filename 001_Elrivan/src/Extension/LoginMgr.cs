@@ -38,11 +38,11 @@ namespace Elrivan.Extension
         private void MLoginPage_LoginCompleted(object sender, LoginResult e)
         {
             // Unsubscribes first so a page that completes again does not fire twice.
-            mLoginPage.LoginCompleted -= MLoginPage_LoginCompleted;
+            ((LoginPage)sender).LoginCompleted -= MLoginPage_LoginCompleted;
             LoginSucces = e.Success;
 
             if (e.Success)
-                OnLogedIn.Invoke(this, mLoginPage.Login_Result);
+                OnLogedIn.Invoke(this, ((LoginPage)sender).Login_Result);
          }
 
         public async void RegistrationStart(INavigation navigation)
@@ -54,10 +54,10 @@ namespace Elrivan.Extension
         }
         private void MRegistrationPage_RegistrationSucces(object sender, RegisterResult e)
         {
-            mRegistrationPage.RegistrationSucces -= MRegistrationPage_RegistrationSucces;
+            ((GenderSelection)sender).RegistrationSucces -= MRegistrationPage_RegistrationSucces;
             RegistrationSucces = e.Success;
             if (e.Success)
-                OnRegistrationSucces.Invoke(this, mRegistrationPage.RegisterResault);
+                OnRegistrationSucces.Invoke(this, ((GenderSelection)sender).RegisterResault);
         }
     }
 }

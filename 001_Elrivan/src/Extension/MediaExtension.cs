@@ -43,14 +43,16 @@ namespace Elrivan.Extension
             string datType = ";";
             if (file == null) return retVal;
 
-            var stream = await file.OpenReadAsync();
+            using var stream = await file.OpenReadAsync();
 
-            // The whole image is held in memory, and the cast to int assumes the file is smaller
-            // than 2 GB.
+            // The whole image is held in memory, and the buffer assumes the file is smaller than
+            // 2 GB.
             var bytes = new byte[stream.Length];
-            // A single ReadAsync may return fewer bytes than requested, and its return value is
-            // not checked here.
-            await stream.ReadAsync(bytes, 0, (int)stream.Length);
+            // A single ReadAsync may return fewer bytes than requested, so it reads until the
+            // buffer is full or the stream ends.
+            int read = 0, count;
+            while (read < bytes.Length && (count = await stream.ReadAsync(bytes, read, bytes.Length - read)) > 0)
+                read += count;
             datType = "data:image/jpeg;base64," + Convert.ToBase64String(bytes);
 
             retVal += datType;

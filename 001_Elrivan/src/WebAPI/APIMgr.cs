@@ -82,7 +82,8 @@ namespace Elrivan.WebAPI
         public async System.Threading.Tasks.Task<LoginResult> AutoLoginRequest()
         {
             LoginResult retVal = new LoginResult();
-            using (mWebClient = new HttpClient())
+            HttpResponseMessage mResponse;
+            using (HttpClient mWebClient = new HttpClient())
             {
                 mWebClient.Timeout = mTimeOut;
                 using (mResponse = new HttpResponseMessage())
@@ -155,7 +156,8 @@ namespace Elrivan.WebAPI
         public async System.Threading.Tasks.Task<LoginResult> LoginRequest(object loginParams)
         {
             LoginResult retVal = new LoginResult();
-            using (mWebClient = new HttpClient())
+            HttpResponseMessage mResponse;
+            using (HttpClient mWebClient = new HttpClient())
             {
                 mWebClient.Timeout = mTimeOut;
                 using (mResponse = new HttpResponseMessage())
@@ -223,7 +225,8 @@ namespace Elrivan.WebAPI
         {
             RegisterResult retVal = new RegisterResult();
 
-            using (mWebClient = new HttpClient())
+            HttpResponseMessage mResponse;
+            using (HttpClient mWebClient = new HttpClient())
             {
                 mWebClient.Timeout = mTimeOut;
                 using (mResponse = new HttpResponseMessage())
@@ -335,7 +338,8 @@ namespace Elrivan.WebAPI
         {
             SentEmailResult retVal = new SentEmailResult();
             JObject details = null;
-            using (mWebClient = new HttpClient())
+            HttpResponseMessage mResponse;
+            using (HttpClient mWebClient = new HttpClient())
             {
                 using(mResponse = new HttpResponseMessage())
                 {
@@ -349,6 +353,7 @@ namespace Elrivan.WebAPI
                     try
                     {
                         mResponse = await mWebClient.PostAsync(URI, cont);
+                        details = JObject.Parse(await mResponse.Content.ReadAsStringAsync());
                     }
                     catch (Exception exception)
                     {
@@ -358,8 +363,7 @@ namespace Elrivan.WebAPI
                         return retVal;
                     }
 
-                    // The response body is never read here, so details is always null. A failure
-                    // therefore always gets the fallback message.
+                    // A failure shows the errors message of the body, or the fallback message.
                     if (mResponse.IsSuccessStatusCode)
                     {
                         retVal.Success = true;
@@ -418,7 +422,8 @@ namespace Elrivan.WebAPI
         public async System.Threading.Tasks.Task<PaymentSentResult> ApplePaymentComplet(ApplePaymantParams paymantParams)
         {
             PaymentSentResult retVal = new PaymentSentResult();
-            using (mWebClient = new HttpClient())
+            HttpResponseMessage mResponse;
+            using (HttpClient mWebClient = new HttpClient())
             {
                 using (mResponse = new HttpResponseMessage())
                 {
@@ -492,7 +497,8 @@ namespace Elrivan.WebAPI
         public async System.Threading.Tasks.Task<ForgotEmailResult> ForgotPassword(ForgotPasswordParams forgotparams)
         {
             ForgotEmailResult retVal = new ForgotEmailResult();
-            using (mWebClient = new HttpClient())
+            HttpResponseMessage mResponse;
+            using (HttpClient mWebClient = new HttpClient())
             {
                 mWebClient.Timeout = mTimeOut;
                 using (mResponse = new HttpResponseMessage())
@@ -557,7 +563,8 @@ namespace Elrivan.WebAPI
         {
             AppInfo info = new AppInfo();
             LoginResult retVal = new LoginResult();
-            using (mWebClient = new HttpClient())
+            HttpResponseMessage mResponse;
+            using (HttpClient mWebClient = new HttpClient())
             {
                 mWebClient.Timeout = mTimeOut;
                 using (mResponse = new HttpResponseMessage())
@@ -615,7 +622,8 @@ namespace Elrivan.WebAPI
         public async System.Threading.Tasks.Task<bool> SendCrashRiport(CrashWrapper crash)
         {
             bool retVal = false;
-            using (mWebClient = new HttpClient())
+            HttpResponseMessage mResponse;
+            using (HttpClient mWebClient = new HttpClient())
             {
                 // Crash reports get ten times the normal limit, so 10 s becomes 100 s.
                 mWebClient.Timeout = mTimeOut*10;

@@ -29,7 +29,16 @@ namespace Elrivan.WebAPI
                 return urls;
             else
             {
-                return await DownloadPdfFileAsync(urls);
+                // A failed download or save gives no paths, as a failed GetTermsUrl does.
+                try
+                {
+                    return await DownloadPdfFileAsync(urls);
+                }
+                catch (Exception exc)
+                {
+                    CrashRiport.SendRiportAsync(exc, " [GetTerms] ");
+                    return new string[2];
+                }
             }
         }
 
@@ -88,8 +97,8 @@ namespace Elrivan.WebAPI
                 // Mentés a belső tárhelyen a fő szálon
                 await Device.InvokeOnMainThreadAsync(() =>
                 {
-                    // Write errors are reported and swallowed, so the local path is still returned
-                    // even if the file was not saved.
+                    // Write errors are reported and thrown on, so no local path is returned for a
+                    // file that was not saved.
                     try
                     {
                         // ASZF mentése
@@ -109,6 +118,7 @@ namespace Elrivan.WebAPI
                     {
                         CrashRiport.SendRiportAsync(ex, " [DownloadPdfFileAsync] ");
                         Console.WriteLine("Error File.write ()-> " + ex.Message);
+                        throw;
                     }
                 });
             }
