@@ -19,8 +19,6 @@ namespace Elrivan.WebAPI
         #region Private variables
         private static APIMgr mAPIMgr;
 
-        private HttpClient mWebClient = null;
-        private HttpResponseMessage mResponse = null;
         /// <summary>
         /// This is the per-request limit for most calls. A request that exceeds it surfaces as
         /// OperationCanceledException, which the methods turn into a timeout message.
@@ -655,13 +653,11 @@ namespace Elrivan.WebAPI
 
         #region IDisposable implementation
         /// <summary>
-        /// This only drops references. Each request method disposes its own HttpClient and response
-        /// through its using blocks.
+        /// This only drops the shared instance. Each request method disposes its own HttpClient and
+        /// response through its using blocks.
         /// </summary>
         public void Dispose()
         {
-            mWebClient = null;
-            mResponse = null;
             mAPIMgr = null;
         }
         #endregion IDisposable implementation
