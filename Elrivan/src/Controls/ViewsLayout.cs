@@ -65,8 +65,8 @@ namespace Elrivan.Controls
             // The element's height is bound to this layout's Height, giving it the full height of
             // the layout.
             sElement.SetBinding(ViewElement.HeightRequestProperty, "Height");
-            (sElement.Content as CustomeWebView).AddLocalCallback("RemoteLogin", (language) => mPageCallbackMgr.RemoteLogin(language));
-            (sElement.Content as CustomeWebView).AddLocalCallback("GetSystemInfo", (text) => mPageCallbackMgr.GetSystemInfo(text));
+            sElement.WebView.AddLocalCallback("RemoteLogin", (language) => mPageCallbackMgr.RemoteLogin(language));
+            sElement.WebView.AddLocalCallback("GetSystemInfo", (text) => mPageCallbackMgr.GetSystemInfo(text));
             this.Children.Add(sElement);
             sElement.PageType = PageType.Home;
             this.CurrentViewElement.ElementVisible = true;

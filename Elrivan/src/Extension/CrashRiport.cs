@@ -59,7 +59,7 @@ namespace Elrivan.Extension
         {
             _ = Task.Run(async () =>
             {
-                var crashObject = new CrashObject() { ExceptionMessage = exception.ToString(), OtherNotices = others, CrashCreationTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
+                var crashObject = new CrashObject() { ExceptionMessage = exception, OtherNotices = others, CrashCreationTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
                 var crash = new CrashWrapper(crashObject);
                 await APIMgr.Instance.SendCrashRiport(crash);
             });

@@ -40,7 +40,6 @@ namespace Elrivan.Extension
         public async Task<string> ConvertFileResult(FileResult file)
         {
             string retVal = "";
-            string datType = ";";
             if (file == null) return retVal;
 
             using var stream = await file.OpenReadAsync();
@@ -53,9 +52,7 @@ namespace Elrivan.Extension
             int read = 0, count;
             while (read < bytes.Length && (count = await stream.ReadAsync(bytes, read, bytes.Length - read)) > 0)
                 read += count;
-            datType = "data:image/jpeg;base64," + Convert.ToBase64String(bytes);
-
-            retVal += datType;
+            retVal += "data:image/jpeg;base64," + Convert.ToBase64String(bytes);
 
             return retVal;
         }

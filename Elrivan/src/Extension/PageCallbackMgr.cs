@@ -158,7 +158,7 @@ namespace Elrivan.Extension
                 {
                     // Applies the new URL only when the current page of the navigation stack is
                     // MainPage.
-                    if ((((Xamarin.Forms.Application.Current.MainPage as Xamarin.Forms.NavigationPage).CurrentPage) as MainPage)   is MainPage mainPage)
+                    if ((Application.Current.MainPage as NavigationPage).CurrentPage is MainPage mainPage)
                     {
                         if (!string.IsNullOrEmpty(Login_Result.NewUrl))
                             mainPage.OnPush_SetUrl(Login_Result.NewUrl);

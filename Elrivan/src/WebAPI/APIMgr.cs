@@ -384,9 +384,7 @@ namespace Elrivan.WebAPI
             HttpResponseMessage mResponse;
             using (HttpClient mWebClient = new HttpClient())
             {
-                HttpResponseMessage response;
-                mResponse = response = new HttpResponseMessage();
-                using (response)
+                using (mResponse = new HttpResponseMessage())
                 {
                     mWebClient.Timeout = mTimeOut;
                     var URI = new Uri(APILink + "/getTerms ");
