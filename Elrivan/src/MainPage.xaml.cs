@@ -246,7 +246,7 @@ namespace Elrivan
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 var padding = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>());
                 // On iOS the bottom inset becomes a fixed 20 whenever the device reports one, for

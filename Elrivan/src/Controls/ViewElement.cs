@@ -24,7 +24,7 @@ namespace Elrivan.Controls
         {
             this.IsEnabled = isRefreshing;
             // iOS gets a translucent black spinner, other platforms a solid red one.
-            this.RefreshColor = Device.RuntimePlatform == "iOS" ?  Color.FromHex("#66000000") : Color.FromHex("#DA001B");
+            this.RefreshColor = Device.RuntimePlatform == Device.iOS ?  Color.FromHex("#66000000") : Color.FromHex("#DA001B");
             this.Refreshing += CustomeMenuItem_Refreshing;
             // Hidden until its content loads; ViewsLayout then applies ElementVisible.
             this.IsVisible = false;
