@@ -14,7 +14,7 @@ namespace Elrivan
         public bool IsLoggedIn { get; set; } = false;
 
         RegistrationPage RegPage = null;
-        private Elrivan.WebAPI.RegistrationGenderAndOrientation mGenderOrOrientation = new RegistrationGenderAndOrientation();
+        private Elrivan.WebAPI.RegistrationGenderAndOrientation mGenderAndOrientation = new RegistrationGenderAndOrientation();
 
         public GenderSelection()
         {
@@ -36,7 +36,7 @@ namespace Elrivan
             {
                 (WomanRB.Content as Image).Source = "female_selected";
                 (ManRB.Content as Image).Source = "male_unselected";
-                mGenderOrOrientation.sex = "1";
+                mGenderAndOrientation.sex = "1";
 
                 // Choosing an own gender preselects the opposite sought gender, which runs that
                 // handler and sets lookingFor too; the user can still change it afterwards.
@@ -55,7 +55,7 @@ namespace Elrivan
             {
                 (ManRB.Content as Image).Source = "male_selected";
                 (WomanRB.Content as Image).Source = "female_unselected";
-                mGenderOrOrientation.sex = "2";
+                mGenderAndOrientation.sex = "2";
 
                 LookingForWomanRB.IsChecked = true;
 
@@ -69,7 +69,7 @@ namespace Elrivan
             if ((sender as Xamarin.Forms.RadioButton).IsChecked)
             {
                 // Sought-gender codes mirror the own-gender codes: "1" for a woman, "2" for a man.
-                mGenderOrOrientation.lookingFor = "2";
+                mGenderAndOrientation.lookingFor = "2";
                 (LookingForManRB.Content as Image).Source = "male_selected";
                 (LookingForWomanRB.Content as Image).Source = "female_unselected";
 
@@ -80,7 +80,7 @@ namespace Elrivan
         {
             if ((sender as Xamarin.Forms.RadioButton).IsChecked)
             {
-                mGenderOrOrientation.lookingFor = "1";
+                mGenderAndOrientation.lookingFor = "1";
                 (LookingForManRB.Content as Image).Source = "male_unselected";
                 (LookingForWomanRB.Content as Image).Source = "female_selected";
 
@@ -112,9 +112,9 @@ namespace Elrivan
         async void nextButton_Clicked_1(object sender, System.EventArgs e)
         {
             // A new RegistrationPage is built on every press, so Close and RegisterResault read
-            // only the latest one; it shares mGenderOrOrientation rather than a snapshot of the
+            // only the latest one; it shares mGenderAndOrientation rather than a snapshot of the
             // choices.
-            RegPage = new RegistrationPage(mGenderOrOrientation);
+            RegPage = new RegistrationPage(mGenderAndOrientation);
             await Navigation.PushAsync(RegPage, true);
             // The handler is attached after PushAsync completes, so a success raised before then
             // would not reach Close.

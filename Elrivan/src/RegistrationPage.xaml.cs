@@ -19,7 +19,7 @@ namespace Elrivan
         public event EventHandler<RegisterResult> RegistrationSucces;
         public RegisterResult Registration_Result { get; set; } = null;
         public bool IsRegistered { get; set; } = false;
-        RegistrationGenderAndOrientation mGenderOrOrientation = new RegistrationGenderAndOrientation();
+        RegistrationGenderAndOrientation mGenderAndOrientation = new RegistrationGenderAndOrientation();
         private IGoogleClientManager googleClientManager = CrossGoogleClient.Current;
         public RegistrationPage(RegistrationGenderAndOrientation genderAndOrientation)
         {
@@ -30,7 +30,7 @@ namespace Elrivan
             // document: the terms go to paths[0] and the privacy policy to paths[1].
             this.aszfTap.CommandParameter = Extension.Enums.PDFFile.ASZF;
             this.adatvedelemTap.CommandParameter = Extension.Enums.PDFFile.ADATVEDELEM;
-            mGenderOrOrientation = genderAndOrientation;
+            mGenderAndOrientation = genderAndOrientation;
             // Apple sign-up is offered only on iOS. appleReg_Clicked still checks for iOS 13 or
             // later, because older iOS versions also see the button.
             appleReg.IsVisible = Device.RuntimePlatform == Device.iOS;
@@ -46,7 +46,7 @@ namespace Elrivan
             Registration_Result = new RegisterResult();
             try
             {
-                Registration_Result = await APIMgr.Instance.RegistrationRequest(mGenderOrOrientation, Extension.Enums.RegisterType.email,string.Empty);
+                Registration_Result = await APIMgr.Instance.RegistrationRequest(mGenderAndOrientation, Extension.Enums.RegisterType.email,string.Empty);
             }
             catch (Exception exc)
             {
@@ -117,7 +117,7 @@ namespace Elrivan
             {
                 try
                 {
-                    Registration_Result = await APIMgr.Instance.RegistrationRequest(mGenderOrOrientation, Extension.Enums.RegisterType.google,string.Empty);
+                    Registration_Result = await APIMgr.Instance.RegistrationRequest(mGenderAndOrientation, Extension.Enums.RegisterType.google,string.Empty);
                 }
                 catch (Exception exc)
                 {
@@ -198,7 +198,7 @@ namespace Elrivan
                 try
                 {
                     // The Apple authorization code is passed to the server for the registration.
-                    Registration_Result = await APIMgr.Instance.RegistrationRequest(mGenderOrOrientation, Extension.Enums.RegisterType.apple,resault.Properties["authorization_code"]);
+                    Registration_Result = await APIMgr.Instance.RegistrationRequest(mGenderAndOrientation, Extension.Enums.RegisterType.apple,resault.Properties["authorization_code"]);
                 }
                 catch (Exception exc)
                 {

@@ -20,12 +20,12 @@ namespace Elrivan.Controls
             }
         }
 
-        public ViewElement(bool isRefreshing = true)
+        public ViewElement(bool isEnabled = true)
         {
-            this.IsEnabled = isRefreshing;
+            this.IsEnabled = isEnabled;
             // iOS gets a translucent black spinner, other platforms a solid red one.
             this.RefreshColor = Device.RuntimePlatform == Device.iOS ?  Color.FromHex("#66000000") : Color.FromHex("#DA001B");
-            this.Refreshing += CustomeMenuItem_Refreshing;
+            this.Refreshing += ViewElement_Refreshing;
             // Hidden until its content loads; ViewsLayout then applies ElementVisible.
             this.IsVisible = false;
 
@@ -34,7 +34,7 @@ namespace Elrivan.Controls
             this.WebView.SetBinding(CustomeWebView.HeightRequestProperty, "Height");
         }
 
-        private void CustomeMenuItem_Refreshing(object sender, EventArgs e)
+        private void ViewElement_Refreshing(object sender, EventArgs e)
         {   
             System.Console.WriteLine($"**IsRefreshing [{this.PageType}]");
 

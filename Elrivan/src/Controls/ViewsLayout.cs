@@ -65,7 +65,7 @@ namespace Elrivan.Controls
             // The element's height is bound to this layout's Height, giving it the full height of
             // the layout.
             sElement.SetBinding(ViewElement.HeightRequestProperty, "Height");
-            sElement.WebView.AddLocalCallback("RemoteLogin", (language) => mPageCallbackMgr.RemoteLogin(language));
+            sElement.WebView.AddLocalCallback("RemoteLogin", (text) => mPageCallbackMgr.RemoteLogin(text));
             sElement.WebView.AddLocalCallback("GetSystemInfo", (text) => mPageCallbackMgr.GetSystemInfo(text));
             this.Children.Add(sElement);
             sElement.PageType = PageType.Home;
