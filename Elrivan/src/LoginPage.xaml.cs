@@ -174,9 +174,7 @@ namespace Elrivan
                 catch (Exception ex)
                 {
                     Console.WriteLine("[LoginAsync] " + ex?.ToString());
-                    googleClientManager.OnLogout -= Current_OnLogout;
-                    googleClientManager.OnLogin -= Current_OnLogin;
-                    googleClientManager.OnError -= Current_OnError;
+                    DetachGoogleHandlers();
                     ButtonsVisible(true);
                     indicator.IsVisible = indicator.IsRunning = false;
                 }
@@ -185,15 +183,23 @@ namespace Elrivan
         }
 
 
+        /// <summary>
+        /// Detaches the handlers that a Google button attaches on each click.
+        /// </summary>
+        void DetachGoogleHandlers()
+        {
+            googleClientManager.OnLogout -= Current_OnLogout;
+            googleClientManager.OnLogin -= Current_OnLogin;
+            googleClientManager.OnError -= Current_OnError;
+        }
+
         void Current_OnLogout(object sender, EventArgs e)
         {
         }
 
         void Current_OnError(object sender, GoogleClientErrorEventArgs e)
         {
-            googleClientManager.OnLogout -= Current_OnLogout;
-            googleClientManager.OnLogin -= Current_OnLogin;
-            googleClientManager.OnError -= Current_OnError;
+            DetachGoogleHandlers();
             Device.BeginInvokeOnMainThread(() =>
             {
                 errorMeassageLabel.IsVisible = true;
@@ -256,9 +262,7 @@ namespace Elrivan
                 }
                 // Runs on success, on failure and after an exception, because it sits outside the
                 // try.
-                googleClientManager.OnLogout -= Current_OnLogout;
-                googleClientManager.OnLogin -= Current_OnLogin;
-                googleClientManager.OnError -= Current_OnError;
+                DetachGoogleHandlers();
             });
         }
 

@@ -100,9 +100,7 @@ namespace Elrivan
                 errorMeassageLabel.Text = ex.Message;
                 Console.WriteLine("[LoginAsync] " + ex?.ToString());
                 indicator.IsRunning = indicator.IsVisible = false;
-                googleClientManager.OnLogout -= GoogleClientManager_OnLogout;
-                googleClientManager.OnLogin -= GoogleClientManager_OnLogin;
-                googleClientManager.OnError -= GoogleClientManager_OnError;
+                DetachGoogleHandlers();
             }
         }
 
@@ -144,10 +142,18 @@ namespace Elrivan
                 errorMeassageLabel.Text = e.Status.ToString();
             }
             // The handlers are detached so that a later click does not stack second subscriptions.
+            DetachGoogleHandlers();
+            indicator.IsRunning = indicator.IsVisible = false;
+        }
+
+        /// <summary>
+        /// Detaches the handlers that a Google button attaches on each click.
+        /// </summary>
+        void DetachGoogleHandlers()
+        {
             googleClientManager.OnLogout -= GoogleClientManager_OnLogout;
             googleClientManager.OnLogin -= GoogleClientManager_OnLogin;
             googleClientManager.OnError -= GoogleClientManager_OnError;
-            indicator.IsRunning = indicator.IsVisible = false;
         }
 
         private void GoogleClientManager_OnLogout(object sender, EventArgs e)
@@ -158,9 +164,7 @@ namespace Elrivan
         private void GoogleClientManager_OnError(object sender, GoogleClientErrorEventArgs e)
         {
             Console.WriteLine("[IGoogleClientManager] -> On Error: " + e.Error.ToString());
-            googleClientManager.OnLogout -= GoogleClientManager_OnLogout;
-            googleClientManager.OnLogin -= GoogleClientManager_OnLogin;
-            googleClientManager.OnError -= GoogleClientManager_OnError;
+            DetachGoogleHandlers();
         }
         /// <summary>
         /// Apple azonosító szerveivel való regisztráció létrehozása
